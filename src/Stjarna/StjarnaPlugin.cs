@@ -47,6 +47,7 @@ namespace BRATAVIK.Stjarna
             Bind();
             _harmony = new Harmony(PluginGuid);
             Patches.Apply(_harmony);
+            _harmony.CreateClassProcessor(typeof(Commands)).Patch();
             WarnAboutDuplicates();
             Log.LogInfo("Stjarna " + PluginVersion + " loaded.");
         }
@@ -105,7 +106,7 @@ namespace BRATAVIK.Stjarna
             catch (Exception ex) { Safety.Failed("StjarnaPlugin.OnDestroy", ex); }
 
             // Rows are reset before the patches are removed.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(PluginGuid);
         }
 
         internal static float ClampedScale()
