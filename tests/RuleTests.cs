@@ -32,6 +32,25 @@ public class RuleTests
     }
 
     [Fact]
+    public void With_headroom_off_only_a_fully_upgraded_item_turns_gold_on_every_surface()
+    {
+        using var host = new Host();
+        StjarnaPlugin.ShowHeadroom.Value = false;
+        host.Add(3, 4, 0, 0);
+        host.Add(4, 4, 1, 0);
+        host.Grid.UpdateGui(host.Player, null);
+        host.Hotbar.UpdateIcons(host.Player);
+        host.Gui.AddRecipeToList(host.Player, new Recipe(), Host.Item(3, 4), true);
+        host.Gui.AddRecipeToList(host.Player, new Recipe(), Host.Item(4, 4), true);
+
+        foreach (Transform list in new[] { host.Grid.transform, host.Hotbar.transform, host.Gui.m_recipeListRoot })
+        {
+            Assert.Equal("StjarnaPips3of3", Host.Name(Host.Stars(list.GetChild(0))));
+            Assert.Equal("StjarnaPips4of4max", Host.Name(Host.Stars(list.GetChild(1))));
+        }
+    }
+
+    [Fact]
     public void Hand_edited_values_out_of_range_are_clamped()
     {
         using var host = new Host();

@@ -112,11 +112,12 @@ namespace BRATAVIK.Stjarna
                     if (el == null) continue;
 
                     int filled = 0, total = 0;
+                    ItemDrop.ItemData item = null;
                     // An unused element still goes through the clear path, so an emptied slot
                     // loses stars it drew before.
                     if (enabled && ___m_inventory != null && el.m_used)
                         StjarnaPlugin.PipsFor(
-                            ___m_inventory.GetItemAt(el.Position.x, el.Position.y),
+                            item = ___m_inventory.GetItemAt(el.Position.x, el.Position.y),
                             out filled, out total);
 
                     StjarnaPips pips = el.GetComponent<StjarnaPips>();
@@ -140,7 +141,7 @@ namespace BRATAVIK.Stjarna
                     // Only a true result hides the number, so a missing sprite leaves the game's
                     // text showing.
                     bool drawn = pips.Apply(filled, total,
-                        filled >= total && StjarnaPlugin.MaxedTint.Value,
+                        filled >= item.m_shared.m_maxQuality && StjarnaPlugin.MaxedTint.Value,
                         SlotWidth(el.transform, __instance != null ? __instance.m_elementSpace : 0f),
                         StjarnaPlugin.ClearanceFor(pips));
 
@@ -203,7 +204,7 @@ namespace BRATAVIK.Stjarna
                     if (total < 1) { pips.Clear(); continue; }
 
                     pips.Apply(filled, total,
-                        filled >= total && StjarnaPlugin.MaxedTint.Value,
+                        filled >= _byPosition[i].m_shared.m_maxQuality && StjarnaPlugin.MaxedTint.Value,
                         SlotWidth(go.transform, __instance != null ? __instance.m_elementSpace : 0f),
                         StjarnaPlugin.ClearanceFor(pips));
                 }
@@ -262,7 +263,7 @@ namespace BRATAVIK.Stjarna
                 // The label is hidden by deactivating its GameObject, unlike the grid, where only
                 // the text component is disabled.
                 if (pips.ApplyOverLabel(label as RectTransform, filled, total,
-                        filled >= total && StjarnaPlugin.MaxedTint.Value))
+                        filled >= item.m_shared.m_maxQuality && StjarnaPlugin.MaxedTint.Value))
                     label.gameObject.SetActive(false);
             }
             catch (Exception ex) { Safety.Failed("InventoryGui.AddRecipeToList pip pass", ex); }
