@@ -68,7 +68,10 @@ int holding = Object.FindObjectsByType<Image>(FindObjectsInactive.Include, FindO
     .Count(image => image.name == "StjarnaPips" && image.sprite != null);
 Console.WriteLine($"World unloaded: {holding} star rows still hold a sprite.");
 Object.Destroy(plugin.gameObject);
-Console.WriteLine($"Quit: {Harmony.GetAllPatchedMethods().Count(m => Harmony.GetPatchInfo(m).Owners.Count > 0)} game methods still patched.");
+int hidden = Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+    .Count(number => number.name is "quality" or "QualityLevel" && !(number.enabled && number.gameObject.activeSelf));
+Console.WriteLine($"Quit: {Harmony.GetAllPatchedMethods().Count(m => Harmony.GetPatchInfo(m).Owners.Count > 0)} game methods still patched, " +
+    $"{hidden} of the game's quality numbers still hidden.");
 
 static string Of(ItemDrop.ItemData item) => item.m_quality + "/" + item.m_shared.m_maxQuality;
 

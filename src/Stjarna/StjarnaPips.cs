@@ -198,6 +198,19 @@ namespace BRATAVIK.Stjarna
             if (_image != null) _image.enabled = false;
         }
 
+        /// <summary>
+        /// Takes the row down and gives the slot back the game's own quality number: the grid's
+        /// text component, or the crafting row's QualityLevel label.
+        /// </summary>
+        public void Restore()
+        {
+            Clear();
+            InventoryElement element = GetComponent<InventoryElement>();
+            if (element != null && element.m_quality != null) element.m_quality.enabled = true;
+            Transform label = transform.Find("QualityLevel");
+            if (label != null) label.gameObject.SetActive(true);
+        }
+
         private bool EnsureImage()
         {
             if (_image != null) return true;

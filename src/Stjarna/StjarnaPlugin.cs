@@ -102,7 +102,13 @@ namespace BRATAVIK.Stjarna
             // Matches the early return in Awake: nothing was patched or built on a server.
             if (!Client.HasUi) return;
 
-            try { PipSprites.Rebuild(); }
+            try
+            {
+                PipSprites.Rebuild();
+                foreach (StjarnaPips pips in FindObjectsByType<StjarnaPips>(
+                             FindObjectsInactive.Include, FindObjectsSortMode.None))
+                    pips.Restore();
+            }
             catch (Exception ex) { Safety.Failed("StjarnaPlugin.OnDestroy", ex); }
 
             // Rows are reset before the patches are removed.
