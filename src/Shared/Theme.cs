@@ -52,6 +52,9 @@ internal static class Theme
 
     public static Texture2D Grain;
 
+    /// <summary>The panel's own copy of the skin, set as GUI.skin while the panel draws, so other panels keep theirs.</summary>
+    public static GUISkin Skin;
+
     /// <summary>One pixel, wrapped. Every background in the panel scales it.</summary>
     public static Texture2D Px;
 
@@ -191,19 +194,20 @@ internal static class Theme
         };
         // Setting the arrow buttons to none leaves the track as only the three-pixel bar and
         // thumb.
-        GUI.skin.verticalScrollbarUpButton = GUIStyle.none;
-        GUI.skin.verticalScrollbarDownButton = GUIStyle.none;
-        GUI.skin.horizontalScrollbarLeftButton = GUIStyle.none;
-        GUI.skin.horizontalScrollbarRightButton = GUIStyle.none;
-        // These assignments change the shared GUI.skin, so every scroll view drawn afterwards
-        // takes the brass bar, not only this panel's.
-        GUI.skin.verticalScrollbar = ScrollbarV;
-        GUI.skin.verticalScrollbarThumb = ScrollbarThumb;
+        Skin = Object.Instantiate(GUI.skin);
+        Skin.verticalScrollbarUpButton = GUIStyle.none;
+        Skin.verticalScrollbarDownButton = GUIStyle.none;
+        Skin.horizontalScrollbarLeftButton = GUIStyle.none;
+        Skin.horizontalScrollbarRightButton = GUIStyle.none;
+        // These assignments change only the panel's copy, so other scroll views keep the shared
+        // GUI.skin's bar.
+        Skin.verticalScrollbar = ScrollbarV;
+        Skin.verticalScrollbarThumb = ScrollbarThumb;
 
         // The selection highlight is brass at 30% alpha so selected text stays readable over the
         // carve fields.
-        GUI.skin.settings.selectionColor = new Color(Brass.r, Brass.g, Brass.b, 0.3f);
-        GUI.skin.settings.cursorColor = BrassHi;
+        Skin.settings.selectionColor = new Color(Brass.r, Brass.g, Brass.b, 0.3f);
+        Skin.settings.cursorColor = BrassHi;
     }
 
     /// <summary>
