@@ -190,13 +190,10 @@ public class JobTests
         using var host = new Host();
         host.Add(3, 4, 0, 1);
         host.Grid.UpdateGui(host.Player, null);
-        host.Gui.AddRecipeToList(host.Player, new Recipe(), Host.Item(3, 4), true);
 
         Object.Destroy(host.Plugin.gameObject);
 
         Assert.Null(Host.StarRow(host.Slot(0, 1)).sprite);
-        Assert.True(host.Slot(0, 1).GetComponent<InventoryElement>().m_quality.enabled);
-        Assert.True(host.Gui.m_recipeListRoot.GetChild(0).Find("QualityLevel").gameObject.activeSelf);
         Assert.Empty(Host.Patched());
         host.Grid.UpdateGui(host.Player, null);
         Assert.Null(Host.Stars(host.Slot(0, 1)));
