@@ -199,12 +199,12 @@ namespace BRATAVIK.Stjarna
         }
 
         /// <summary>
-        /// Takes the row down and gives the slot back the game's own quality number: the grid's
+        /// Forgets the row and gives the slot back the game's own quality number: the grid's
         /// text component, or the crafting row's QualityLevel label.
         /// </summary>
         public void Restore()
         {
-            Clear();
+            Forget();
             InventoryElement element = GetComponent<InventoryElement>();
             if (element != null && element.m_quality != null) element.m_quality.enabled = true;
             Transform label = transform.Find("QualityLevel");

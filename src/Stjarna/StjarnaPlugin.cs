@@ -104,7 +104,7 @@ namespace BRATAVIK.Stjarna
 
             try
             {
-                PipSprites.Rebuild();
+                PipSprites.Reset();
                 foreach (StjarnaPips pips in FindObjectsByType<StjarnaPips>(
                              FindObjectsInactive.Include, FindObjectsSortMode.None))
                     pips.Restore();
