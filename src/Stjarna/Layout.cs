@@ -23,15 +23,15 @@ internal static class Layout
     /// <summary>Outline width, in pixels.</summary>
     public const float OutlinePixels = 1.7f;
 
-    /// <summary>Gold halo ring width in pixels, and its alpha.</summary>
-    public const float HaloPixels = 2.6f;
-    public const float HaloAlpha = 0.55f;
+    /// <summary>The soft dark dip beyond the outline: its width in pixels, and its alpha.</summary>
+    public const float DipPixels = 2.6f;
+    public const float DipAlpha = 0.55f;
 
     /// <summary>Hollow pip: fill alpha and overall opacity.</summary>
     public const float HollowFillAlpha = 0.2f;
     public const float HollowOpacity = 0.62f;
 
-    /// <summary>Dark rim on the hollow's inner edge, in pixels.</summary>
+    /// <summary>Band of the hollow colour just inside a hollow pip's edge, in pixels.</summary>
     public const float HollowRimPixels = 2.3f;
 
     /// <summary>Upper-left highlight (-0.13x, +0.15y from the centre, radius 0.3, alpha 0.85).</summary>
@@ -52,7 +52,7 @@ internal static class Layout
     /// <summary>Stands in until the measured slot width is known.</summary>
     public const float FallbackSlotWidth = 70f;
 
-    /// <summary>Clear space the rightmost pip keeps from the slot's right edge.</summary>
+    /// <summary>Default share of the slot's width, in percent, kept clear on the left for a keybind number.</summary>
     public const float DefaultBindingClearance = 28f;
 
     /// <summary>The row's right inset as a slot fraction.</summary>

@@ -8,9 +8,6 @@ namespace BRATAVIK.Stjarna;
 /// </summary>
 internal static class StarArt
 {
-    private const int CELL = 24;
-    private const int HEIGHT = 26;
-
     /// <summary>Straight RGB colour, 0..1.</summary>
     internal struct Rgb
     {
@@ -41,10 +38,10 @@ internal static class StarArt
     {
         // Zero or negative totals still produce one cell, matching the clamp in Row.
         if (total < 1) total = 1;
-        return total * CELL;
+        return total * Layout.CellPixels;
     }
 
-    public static int StripHeight() => HEIGHT;
+    public static int StripHeight() => Layout.StripHeightPixels;
 
     /// <summary>
     /// Writes a pip strip: <paramref name="total"/> cells of 24px, left to right, with the star centred in its own cell. The first
@@ -74,24 +71,24 @@ internal static class StarArt
     // One star, painted into the columns of cell <paramref name="index"/> plus a margin wide enough for the outline dip.
     private static void Pip(float[] rgba, int width, int height, int index, bool isFilled, Palette palette)
     {
-        const float cell = CELL;
+        const float cell = Layout.CellPixels;
         const float centreX = cell * 0.5f;
         float centre = index * cell + centreX;
         // The star is centred vertically in the 26px strip, so y = 0 lies at row 13.
         float ySpan = height * 0.5f;
         // Outer is 12 * 0.78 = 9.36px and inner is 9.36 * 0.44 ≈ 4.12px, which leaves room inside
         // the 24px cell for the outline and feather.
-        const float outer = centreX * 0.78f;
-        const float inner = outer * 0.44f;
+        const float outer = centreX * Layout.OuterRadius;
+        const float inner = outer * Layout.InnerRatio;
 
-        const float filledOutline = 1.7f;
-        const float feather = 2.6f;
-        const float hollowFill = 2.3f; // width of the hollow colour's band just inside the edge
+        const float filledOutline = Layout.OutlinePixels;
+        const float feather = Layout.DipPixels;
+        const float hollowRim = Layout.HollowRimPixels; // width of the hollow colour's band just inside the edge
 
-        const float outlineAlpha = 0.55f;
+        const float outlineAlpha = Layout.DipAlpha;
 
         // Hollow pips are drawn dimmer than full ones.
-        float pipAlpha = isFilled ? 1f : 0.62f;
+        float pipAlpha = isFilled ? 1f : Layout.HollowOpacity;
 
         float reach = filledOutline + feather; // farthest the outline dip extends past the star
         // The reach is 1.7 + 2.6 = 4.3, rounded up to 5, plus 2 spare pixels, so 7 columns on each
@@ -133,20 +130,20 @@ internal static class StarArt
                     Over(rgba, offset, palette.Filled, coverage);
 
                     // One sharp specular dot, offset up-left.
-                    float hx = dx - (-0.13f * cell);
-                    float hy = y - (0.15f * cell);
-                    float specular = Coverage((float)Math.Sqrt(hx * hx + hy * hy) - 0.3f * cell);
-                    float highlight = specular * coverage * 0.85f;
+                    float hx = dx - (Layout.HighlightOffsetX * cell);
+                    float hy = y - (Layout.HighlightOffsetY * cell);
+                    float specular = Coverage((float)Math.Sqrt(hx * hx + hy * hy) - Layout.HighlightRadius * cell);
+                    float highlight = specular * coverage * Layout.HighlightAlpha;
                     if (highlight > 0f) Over(rgba, offset, palette.Highlight, highlight);
                 }
                 else
                 {
                     // Hollow: a faint outline-coloured wash over the star, then the hollow colour in a band just inside the edge.
-                    Over(rgba, offset, palette.Outline, coverage * 0.2f * pipAlpha);
+                    Over(rgba, offset, palette.Outline, coverage * Layout.HollowFillAlpha * pipAlpha);
 
                     // Coverage minus the coverage of the star shrunk by 2.3px leaves only a band
                     // just inside the edge, so the centre keeps only the faint wash.
-                    float hollowRing = coverage - Coverage(d + hollowFill);
+                    float hollowRing = coverage - Coverage(d + hollowRim);
                     if (hollowRing > 0f) Over(rgba, offset, palette.Hollow, hollowRing * pipAlpha);
                 }
             }
@@ -183,12 +180,12 @@ internal static class StarArt
         // The row sits slightly above the middle, at 0.47 of the height.
         float yCenter = size * 0.47f;
         float radius = cell * 0.5f;
-        float outer = radius * 0.78f;
-        float inner = outer * 0.44f;
-        float unitOutline = cell / CELL;
-        float outWidth = 1.7f * unitOutline;
-        float feather = 2.6f * unitOutline;
-        float middleFeather = 2.3f * unitOutline;
+        float outer = radius * Layout.OuterRadius;
+        float inner = outer * Layout.InnerRatio;
+        float unitOutline = cell / Layout.CellPixels;
+        float outWidth = Layout.OutlinePixels * unitOutline;
+        float feather = Layout.DipPixels * unitOutline;
+        float hollowRim = Layout.HollowRimPixels * unitOutline;
 
         for (int row = 0; row < size; row++)
         {
@@ -209,7 +206,7 @@ internal static class StarArt
                     float soft = (d - outWidth) / feather;
                     if (soft < 0f) soft = 0f;
                     if (soft > 1f) soft = 1f;
-                    float dipAlpha = 0.55f * (1f - soft);
+                    float dipAlpha = Layout.DipAlpha * (1f - soft);
 
                     float coverage = Coverage(d);
                     float outlineCoverage = Coverage(d - outWidth) - coverage;
@@ -217,7 +214,7 @@ internal static class StarArt
                     int offset = (row * size + x) * 4;
 
                     // The hollow last star is drawn dimmer, as on the pips.
-                    float starAlpha = seg < 3 ? 1f : 0.62f;
+                    float starAlpha = seg < 3 ? 1f : Layout.HollowOpacity;
                     if (dipAlpha > 0f) Over(rgba, offset, palette.Outline, dipAlpha * starAlpha);
                     if (outlineCoverage > 0f) Over(rgba, offset, palette.Outline, outlineCoverage * starAlpha);
                     if (coverage <= 0f) continue;
@@ -226,16 +223,16 @@ internal static class StarArt
                     {
                         Over(rgba, offset, palette.Filled, coverage);
 
-                        float hx = dx - (-0.13f * cell);
-                        float hy = y - (0.15f * cell);
-                        float specular = Coverage((float)Math.Sqrt(hx * hx + hy * hy) - 0.3f * cell);
-                        float highlight = specular * coverage * 0.85f;
+                        float hx = dx - (Layout.HighlightOffsetX * cell);
+                        float hy = y - (Layout.HighlightOffsetY * cell);
+                        float specular = Coverage((float)Math.Sqrt(hx * hx + hy * hy) - Layout.HighlightRadius * cell);
+                        float highlight = specular * coverage * Layout.HighlightAlpha;
                         if (highlight > 0f) Over(rgba, offset, palette.Highlight, highlight);
                     }
                     else
                     {
-                        Over(rgba, offset, palette.Outline, coverage * 0.2f * starAlpha);
-                        float hollowRing = coverage - Coverage(d + middleFeather);
+                        Over(rgba, offset, palette.Outline, coverage * Layout.HollowFillAlpha * starAlpha);
+                        float hollowRing = coverage - Coverage(d + hollowRim);
                         if (hollowRing > 0f) Over(rgba, offset, palette.Hollow, hollowRing * starAlpha);
                     }
                 }
@@ -252,10 +249,10 @@ internal static class StarArt
         float best = float.MaxValue;
         bool insideOdd = false;
 
-        // The first vertex is kept in nextX/nextY so the final Edge call can close the outline
+        // The first vertex is kept in firstX/firstY so the final Edge call can close the outline
         // back to it.
         float lastX = 0f, lastY = outer; // closed at index 0, hence 10 edges, not 9
-        float nextX = lastX, nextY = lastY;
+        float firstX = lastX, firstY = lastY;
         for (int i = 1; i < 10; i++)
         {
             // Even indices are outer points and odd ones inner, so index 0 at straight up is an
@@ -268,10 +265,10 @@ internal static class StarArt
             lastX = vx;
             lastY = vy;
         }
-        Edge(x, y, lastX, lastY, nextX, nextY, ref best, ref insideOdd);
+        Edge(x, y, lastX, lastY, firstX, firstY, ref best, ref insideOdd);
         // Squared distances are compared throughout and a single square root is taken at the end.
-        float ddot = (float)Math.Sqrt(best);
-        return insideOdd ? -ddot : ddot;
+        float distance = (float)Math.Sqrt(best);
+        return insideOdd ? -distance : distance;
     }
 
     private static void Edge(float px, float py, float ax, float ay, float bx, float by, ref float best, ref bool insideOdd)
