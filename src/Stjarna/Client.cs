@@ -89,7 +89,7 @@ public static class Commands
     static string Report()
     {
         var sb = new System.Text.StringBuilder();
-        sb.Append("Stjarna ").Append("0.1.0").AppendLine();
+        sb.Append("Stjarna ").Append(StjarnaPlugin.PluginVersion).AppendLine();
 
         if (!StjarnaPlugin.Enabled.Value)
         {

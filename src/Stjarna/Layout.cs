@@ -76,7 +76,7 @@ internal static class Layout
             pip *= max / width;
             width = max;
         }
-        // The row is a thirteenth taller than a pip is wide; a 15.4-pixel pip gives a 16.7-pixel
+        // The row is a twelfth taller than a pip is wide; a 15.4-pixel pip gives a 16.7-pixel
         // row.
         height = pip * (13f / 12f);
     }

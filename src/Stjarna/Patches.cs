@@ -293,7 +293,7 @@ namespace BRATAVIK.Stjarna
                 if (w > 1f) return w;
             }
             if (elementSpace > 1f) return elementSpace;
-            return 70f;
+            return Layout.FallbackSlotWidth;
         }
 
         // Per element, indexed by m_gridPos.x.

@@ -76,10 +76,10 @@ namespace BRATAVIK.Stjarna
             VerticalOffset = Config.Bind("Look", "VerticalOffset", 0f,
                 new ConfigDescription("Nudge the row up or down, as a percentage of the slot's width. Positive moves it down. Useful if another mod draws something along the top edge of the slot.",
                     new AcceptableValueRange<float>(-25f, 25f)));
-            BindingClearance = Config.Bind("Look", "BindingClearance", 28f,
+            BindingClearance = Config.Bind("Look", "BindingClearance", Layout.DefaultBindingClearance,
                 new ConfigDescription("How much of the left of a slot to keep clear of stars, as a percentage of its width, on the slots that show a keybind number in the corner - the hotbar, and the top row of your inventory. The row is pushed right and shrinks to fit what is left. Set it to 0 to spread the stars across the whole slot; the number will be harder to read.",
                     new AcceptableValueRange<float>(0f, 60f)));
-            MaxPips = Config.Bind("Look", "MaxPips", 6,
+            MaxPips = Config.Bind("Look", "MaxPips", Layout.DefaultMaxPips,
                 new ConfigDescription("Most stars to draw on one item. Above this, Stjarna leaves the slot alone and the game's own number is shown instead - past six or so, a row of little stars stops being countable at a glance, which was the whole point.",
                     new AcceptableValueRange<int>(2, 10)));
         }
@@ -124,7 +124,7 @@ namespace BRATAVIK.Stjarna
 
         internal static int ClampedMaxPips()
         {
-            if (MaxPips == null) return 6;
+            if (MaxPips == null) return Layout.DefaultMaxPips;
             return Mathf.Clamp(MaxPips.Value, 2, 10);
         }
 
@@ -135,7 +135,7 @@ namespace BRATAVIK.Stjarna
         {
             if (pips == null || !pips.HasVisibleBinding()) return 0f;
             // The setting is a percentage; 28 becomes 0.28 of the slot's width.
-            return Mathf.Clamp(BindingClearance != null ? BindingClearance.Value : 28f, 0f, 60f) / 100f;
+            return Mathf.Clamp(BindingClearance != null ? BindingClearance.Value : Layout.DefaultBindingClearance, 0f, 60f) / 100f;
         }
 
         /// <summary>
