@@ -1,4 +1,3 @@
-using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -90,7 +89,7 @@ namespace BRATAVIK.Stjarna
 
             // Example: a 70-wide slot gives a 3.85 margin; an offset of 10 adds 7, putting the top
             // edge at -10.85.
-            float margin = slotWidth * 0.055f;
+            float margin = slotWidth * Layout.TopInsetFraction;
             float nudge = slotWidth * (offset / 100f);
             float y = -(margin + nudge);
 
@@ -110,7 +109,7 @@ namespace BRATAVIK.Stjarna
             rt.pivot = new Vector2(1f, 1f);
             // Anchored top-right with a 4% inset, so the row grows leftward away from the keybind
             // number.
-            rt.anchoredPosition = new Vector2(-slotWidth * 0.04f, y);
+            rt.anchoredPosition = new Vector2(-slotWidth * Layout.RightInsetFraction, y);
         }
 
         public bool ApplyOverLabel(RectTransform label, int filled, int total, bool maxed)
@@ -143,7 +142,7 @@ namespace BRATAVIK.Stjarna
                 // Example: an 18 high label at scale 1 gives 14.76 per star, so 3 stars make a
                 // 44.28 by 15.99 rect.
                 float pip = height * scale * 0.82f;
-                rt.sizeDelta = new Vector2(pip * total, pip * 1.0833334f);
+                rt.sizeDelta = new Vector2(pip * total, pip * (13f / 12f));
             }
 
             _image.enabled = true;
@@ -215,7 +214,7 @@ namespace BRATAVIK.Stjarna
         {
             if (_image != null) return true;
 
-            GameObject go = new GameObject("StjarnaPips", new Type[] { typeof(RectTransform) });
+            GameObject go = new GameObject("StjarnaPips", typeof(RectTransform));
             RectTransform rt = (RectTransform)go.transform;
             rt.SetParent(transform, false);
             rt.localScale = Vector3.one;
