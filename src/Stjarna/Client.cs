@@ -1,3 +1,7 @@
+using System;
+using System.Globalization;
+using System.Text;
+using HarmonyLib;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -24,7 +28,7 @@ internal static class Client
                 // A headless server reports a Null graphics device type.
                 _hasUi = SystemInfo.graphicsDeviceType != GraphicsDeviceType.Null;
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 _hasUi = false;
                 Safety.Failed("Client.HasUi", e);
@@ -38,12 +42,12 @@ internal static class Client
 /// The console commands. On client and dedicated server alike, and both harmless: they only report and redraw local settings,
 /// so there is nothing worth gating behind an admin.
 /// </summary>
-[HarmonyLib.HarmonyPatch(typeof(Terminal), "InitTerminal")]
+[HarmonyPatch(typeof(Terminal), "InitTerminal")]
 public static class Commands
 {
     static bool _registered;
 
-    [HarmonyLib.HarmonyPostfix]
+    [HarmonyPostfix]
     public static void Postfix()
     {
         try
@@ -54,7 +58,7 @@ public static class Commands
             _registered = true;
             Register();
         }
-        catch (System.Exception e)
+        catch (Exception e)
         {
             Safety.Failed("Terminal.InitTerminal command registration", e);
         }
@@ -69,7 +73,7 @@ public static class Commands
             {
                 // Context may be null, and then the report is built but not printed.
                 try { args.Context?.AddString(Report()); }
-                catch (System.Exception e) { Safety.Failed("stjarna", e); }
+                catch (Exception e) { Safety.Failed("stjarna", e); }
             });
 
         new Terminal.ConsoleCommand(
@@ -82,13 +86,13 @@ public static class Commands
                     PipSprites.Rebuild();
                     args.Context?.AddString("Stjarna: redrawn. Open your inventory to see the new settings.");
                 }
-                catch (System.Exception e) { Safety.Failed("stjarna_reload", e); }
+                catch (Exception e) { Safety.Failed("stjarna_reload", e); }
             });
     }
 
     static string Report()
     {
-        var sb = new System.Text.StringBuilder();
+        var sb = new StringBuilder();
         sb.Append("Stjarna ").Append(StjarnaPlugin.PluginVersion).AppendLine();
 
         if (!StjarnaPlugin.Enabled.Value)
@@ -100,12 +104,11 @@ public static class Commands
         sb.Append("  Drawing on: ");
         // This flag is true once any location has been written; it decides both the comma
         // separator and the fallback text.
-        bool first = false;
-        // Append sets the flag through ref as well, so the OR only repeats what it already holds.
-        first |= Append(sb, StjarnaPlugin.Inventory.Value, "inventory", ref first);
-        first |= Append(sb, StjarnaPlugin.Hotbar.Value, "hotbar", ref first);
-        first |= Append(sb, StjarnaPlugin.CraftingList.Value, "crafting list", ref first);
-        if (!first) sb.Append("nothing - every Where setting is off");
+        bool any = false;
+        any |= Append(sb, StjarnaPlugin.Inventory.Value, "inventory", any);
+        any |= Append(sb, StjarnaPlugin.Hotbar.Value, "hotbar", any);
+        any |= Append(sb, StjarnaPlugin.CraftingList.Value, "crafting list", any);
+        if (!any) sb.Append("nothing - every Where setting is off");
         sb.AppendLine();
 
         sb.Append("  Headroom: ").AppendLine(StjarnaPlugin.ShowHeadroom.Value
@@ -116,14 +119,14 @@ public static class Commands
         sb.Append("  Maxed items: ")
             .AppendLine(StjarnaPlugin.MaxedTint.Value ? "turn gold" : "look the same as any other");
         // InvariantCulture keeps a dot as the decimal separator whatever the system locale.
-        sb.Append("  Size: ").Append(StjarnaPlugin.ClampedScale().ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).Append("x, offset ")
-            .Append(StjarnaPlugin.VerticalOffset.Value.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture)).AppendLine("%");
+        sb.Append("  Size: ").Append(StjarnaPlugin.ClampedScale().ToString("0.00", CultureInfo.InvariantCulture)).Append("x, offset ")
+            .Append(StjarnaPlugin.VerticalOffset.Value.ToString("0.#", CultureInfo.InvariantCulture)).AppendLine("%");
         sb.Append("  Giving up above ").Append(StjarnaPlugin.ClampedMaxPips())
             .AppendLine(" stars, where the number reads better.");
         return sb.ToString().TrimEnd();
     }
 
-    static bool Append(System.Text.StringBuilder sb, bool on, string name, ref bool any)
+    static bool Append(StringBuilder sb, bool on, string name, bool any)
     {
         if (!on) return false;
         if (any) sb.Append(", ");
