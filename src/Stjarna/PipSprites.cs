@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BRATAVIK.Shared;
 using UnityEngine;
 
 namespace BRATAVIK.Stjarna
@@ -75,10 +76,10 @@ namespace BRATAVIK.Stjarna
         {
             return new StarArt.Palette
             {
-                Filled = Rgb(BRATAVIK.Shared.Theme.Brass),
-                Highlight = Rgb(BRATAVIK.Shared.Theme.BrassHi),
-                Hollow = Rgb(BRATAVIK.Shared.Theme.BrassDim),
-                Outline = Rgb(BRATAVIK.Shared.Theme.Carve)
+                Filled = Rgb(Theme.Brass),
+                Highlight = Rgb(Theme.BrassHi),
+                Hollow = Rgb(Theme.BrassDim),
+                Outline = Rgb(Theme.Carve)
             };
         }
 
@@ -88,8 +89,8 @@ namespace BRATAVIK.Stjarna
             {
                 Filled = new StarArt.Rgb(1f, 0.761f, 0.29f),
                 Highlight = new StarArt.Rgb(1f, 0.929f, 0.745f),
-                Hollow = Rgb(BRATAVIK.Shared.Theme.BrassDim),
-                Outline = Rgb(BRATAVIK.Shared.Theme.Carve)
+                Hollow = Rgb(Theme.BrassDim),
+                Outline = Rgb(Theme.Carve)
             };
         }
 
