@@ -317,8 +317,7 @@ internal static class Theme
         string up = s.ToUpperInvariant();
         for (int i = 0; i < up.Length; i++)
         {
-            char c = up[i];
-            b.Append(c).Append(' ');
+            b.Append(up[i]).Append(' ');
         }
         // The loop leaves a trailing space after the last letter; TrimEnd drops it, along with any
         // trailing whitespace in the input.
